@@ -1,0 +1,215 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using hhdspmcLib;
+using LogFileHelper;
+using Welbeno;
+using GlobalParams;
+
+namespace RecognizeMoney
+{
+    public class HelperSerialPortMoitor : IMoney
+    {
+        /// <summary>
+        /// 识别到金额的处理方法
+        /// </summary>
+        public event RecognizeHandle RecognizeEvent;
+
+
+        private SerialMonitor monitor;
+        private Monitoring sMonitoring;
+        private string oneTimeRegEx;
+        private bool prevSerailMonitorIsNUll;
+        private static readonly string hhdcssLic = "<HHDSPMC_LICENSE_BASE64>";
+        int lastSerialPortReceiveDatalength;
+        List<byte> received = new List<byte>();
+        System.Threading.Timer portTimer;
+        int timecount = 20;
+        int SH;
+        string THStr = "";
+        #region 自动调用引导
+        public HelperSerialPortMoitor()
+        {
+            recognizers = new List<MoneyRecognizer>();
+            SH = Environment.TickCount;
+            oneTimeRegEx = GlobalStatic.Ins.SerailMoitorSRegex;
+            prevSerailMonitorIsNUll = true;
+        }
+
+        #endregion
+
+
+
+
+        public void FindAutoLedCom()
+        {
+            MoneyRecognizer oComm;
+            try
+            {
+
+                SerialMonitor obj = new SerialMonitorClass();
+                byte[] bytes = Convert.FromBase64String(hhdcssLic);
+                obj.InstallLicenseInMemory(bytes);
+                foreach (Device dev in obj.Devices)
+                {
+                    oComm = new MoneyRecognizer(obj, dev);
+                    oComm.OnWriteSerialPortEvent += new OnWriteSerialPortHandle(OnRecognizerWrite);
+                    recognizers.Add(oComm);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.Log.Fatal("HelperSerialPortMoitor Err", ex);
+            }
+        }
+
+        private void InitTheSerailMonitor(string portName, int timeout, OnWriteSerialPortHandle OneWriteAction)
+        {
+            try
+            {
+                monitor = new SerialMonitor();
+                monitor.InstallLicense(hhdcssLic);
+                var managament = monitor.CreateMonitor();
+                sMonitoring = managament;
+
+                this.OnWriteSerialPortEvent += OneWriteAction;
+                managament.OnWrite += mmanament_OnWrite;
+                managament.Connect(portName);
+                if (GlobalStatic.Ins.LedSerialPortMoney && GlobalStatic.Ins.LedSerialPortTimeOut > 60)
+                {
+                    this.FindAutoLedCom();
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.Log.Error(ex.Message, ex);
+                monitor = null;//链接失败
+            }
+        }
+
+        public void StopService()
+        {
+            try
+            {
+                if (sMonitoring != null)
+                {
+                    sMonitoring.Disconnect();
+                    sMonitoring = null;
+                }
+                monitor = null;
+            }
+            catch (Exception ex)
+            {
+                LogHelper.Log.Error("StopService Err", ex);
+
+            }
+            if (prevSerailMonitorIsNUll)
+            {
+                Thread.Sleep(10);
+            }
+        }
+
+        public event OnWriteSerialPortHandle OnWriteSerialPortEvent;
+        void OnRecognizerWrite(string recognizedMoney, double prob)
+        {
+            if (OnWriteSerialPortEvent != null)
+                this.OnWriteSerialPortEvent(recognizedMoney, prob);
+        }
+        private List<MoneyRecognizer> recognizers;
+
+        void mmanament_OnWrite(DateTime time, System.Array Buffer)
+        {
+            try
+            {
+                SH = Environment.TickCount;
+                int collegeStudent;
+                for (collegeStudent = 0; collegeStudent < Buffer.Length; ++collegeStudent)
+                {
+                    received.Add((byte)Buffer.GetValue(collegeStudent));
+                }
+                if (portTimer == null)
+                {
+                    portTimer = new System.Threading.Timer(new TimerCallback(portTimer_Callback), null, 1, 1);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.Log.Fatal("HelperSerial mmanament_onwrite", ex);
+            }
+        }
+        void portTimer_Callback(object state)
+        {
+            try
+            {
+                if (Environment.TickCount - SH < 1)
+                {
+                    int dataLenght = received.Count;
+                    if (dataLenght > 0)
+                    {
+                        if (lastSerialPortReceiveDatalength == received.Count)
+                        {
+                            if (timecount < GlobalStatic.Ins.LedSerialPortTimeOut)
+                            {
+                                timecount++;
+                            }
+                            else
+                            {
+                                byte[] One = received.ToArray();
+                                string moneyPort = One.ByteToString();
+                                string money = THStr + moneyPort;
+                                LogHelper.Log.Info(string.Format("Recognize Serial Data: {0}", money));
+                                if (!string.IsNullOrEmpty(oneTimeRegEx))
+                                {
+                                    var matches = Regex.Matches(money, oneTimeRegEx);
+                                    if (matches.Count > 0)
+                                    {
+                                        foreach (Match match in matches)
+                                        {
+                                            var monstr = match.Groups["MST"].Value;
+
+
+                                            if (RecognizeEvent != null)
+                                                RecognizeEvent(monstr.ToDecimal(), "A");
+                                        }
+                                        received.Clear();
+                                        THStr = "";
+
+                                    }
+                                    else
+                                    {
+                                        timecount = 0;
+                                        THStr = moneyPort;
+                                    }
+                                }
+                            }
+
+                        }
+                        else
+                        {
+                            timecount = 0;
+                            lastSerialPortReceiveDatalength = received.Count;
+                        }
+                    }
+                }
+                else
+                {
+                    TimerDispose();
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.Log.Error("Recognize Serial Err	", ex);
+                TimerDispose();
+            }
+        }
+
+        private void TimerDispose()
+        {
+            portTimer.Dispose();
+            portTimer = null;
+            received.Clear();
+        }
+    }
+}
