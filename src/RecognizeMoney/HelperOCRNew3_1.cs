@@ -8,6 +8,7 @@ using CommonHelper;
 using System.Windows.Forms;
 using M_Model;
 using Hulu;
+using LogFileHelper;
 
 
 namespace RecognizeMoney

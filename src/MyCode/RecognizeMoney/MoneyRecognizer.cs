@@ -4,8 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Data;
 using System.Text.RegularExpressions;
-using Core;
-using Welbeno;
+using Hulu;
 using LogFileHelper;
 using CommonHelper;
 using hhdspmcLib;
@@ -50,6 +49,15 @@ public class MoneyRecognizer
     private Monitoring monitoring;
     private SerialMonitor  serialMonitor;
     #endregion
+
+    public MoneyRecognizer(SerialMonitor serialMonitor, Device device)
+    {
+        this.serialMonitor = serialMonitor;
+        this.device = device;
+        monitoring = serialMonitor.CreateMonitor();
+        monitoring.OnWrite += OnReadSerial;
+        monitoring.Connect(device.Port);
+    }
 
 
     public void stop() 

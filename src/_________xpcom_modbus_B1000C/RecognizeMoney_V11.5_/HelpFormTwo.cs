@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using M_Model;
-using M_Model.Comm.NetPay;
-using M_Model.Comm.CommTcp;
 using GlobalParams;
 using CommonHelper;
 using LogFileHelper;

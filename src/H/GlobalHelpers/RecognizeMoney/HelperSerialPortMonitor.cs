@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using hhdspmcLib;
 using LogFileHelper;
-using Welbeno;
+using Hulu;
 using GlobalParams;
 
 namespace RecognizeMoney
@@ -77,7 +77,7 @@ namespace RecognizeMoney
                 this.OnWriteSerialPortEvent += OneWriteAction;
                 managament.OnWrite += mmanament_OnWrite;
                 managament.Connect(portName);
-                if (GlobalStatic.Ins.LedSerialPortMoney && GlobalStatic.Ins.LedSerialPortTimeOut > 60)
+                if (!string.IsNullOrWhiteSpace(GlobalStatic.Ins.LedSerialPortMoney) && GlobalStatic.Ins.LedSerialPortTimeOut > 60)
                 {
                     this.FindAutoLedCom();
                 }
@@ -87,6 +87,11 @@ namespace RecognizeMoney
                 LogHelper.Log.Error(ex.Message, ex);
                 monitor = null;//链接失败
             }
+        }
+
+        public void StartService()
+        {
+            InitTheSerailMonitor(GlobalStatic.Ins.LedSerialPortMoney, GlobalStatic.Ins.LedSerialPortTimeOut, null);
         }
 
         public void StopService()

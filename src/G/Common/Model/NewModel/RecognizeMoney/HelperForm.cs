@@ -6,7 +6,6 @@ using System.Drawing;
 using GlobalParams;
 using M_Model;
 using CommonHelper.UsedByReadMoney;
-using CommonHelper.SingleClass;
 using LogFileHelper;
 using Formatting;
 

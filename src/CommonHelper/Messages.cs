@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+
+namespace Formatting
+{
+    /// <summary>
+    /// 按编号取日志信息
+    /// </summary>
+    public static class IntFormatter
+    {
+        private static readonly Dictionary<int, string> texts = new Dictionary<int, string>
+        {
+            { 94, "停止读取窗口金额线程异常" },
+            { 3570, "读取窗口金额异常" },
+            { 9006, "读取窗口金额异常" }
+        };
+
+        public static string KPQ5fSwpuO(int id)
+        {
+            string text;
+            return texts.TryGetValue(id, out text) ? text : id.ToString();
+        }
+    }
+}
+
+namespace CommonHelper
+{
+    /// <summary>
+    /// 按编号取界面语言文字
+    /// </summary>
+    public static class MultiLanguage
+    {
+        public static string GetValue(int id)
+        {
+            return Formatting.IntFormatter.KPQ5fSwpuO(id);
+        }
+    }
+}
