@@ -148,7 +148,7 @@ namespace RecognizeMoney
         {
             try
             {
-                if (Environment.TickCount - SH < 1)
+                if (Environment.TickCount - SH < 1000)
                 {
                     int dataLenght = received.Count;
                     if (dataLenght > 0)
