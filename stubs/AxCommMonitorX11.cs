@@ -6,8 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO.Ports;
-using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 
 namespace AxCommMonitorX11
@@ -24,9 +22,7 @@ namespace AxCommMonitorX11
 
     public class AxCCommMonitorX : Control, ISupportInitialize
     {
-        private readonly List<SerialPort> ports = new List<SerialPort>();
-        private readonly List<Thread> readers = new List<Thread>();
-        private volatile bool monitoring;
+        private readonly List<Stubs.PortReader> readers = new List<Stubs.PortReader>();
 
         public event ICommMonitorXEvents_OnMonitorEventHandler OnMonitor;
 
@@ -55,9 +51,8 @@ namespace AxCommMonitorX11
                 }
                 try
                 {
-                    SerialPort port = new SerialPort(p[0], baud, (Parity)parity, dataBits, (StopBits)stopBits) { ReadTimeout = 100 };
-                    ports.Add(port);
-                    port.Open();
+                    SerialPort port = new SerialPort(p[0], baud, (Parity)parity, dataBits, (StopBits)stopBits);
+                    readers.Add(new Stubs.PortReader(port, bytes => Monitor(port.PortName, bytes)));
                 }
                 catch (ArgumentException)
                 {
@@ -68,23 +63,13 @@ namespace AxCommMonitorX11
                     return Fail(-252);
                 }
             }
-            monitoring = true;
-            foreach (SerialPort port in ports)
-            {
-                Thread reader = new Thread(() => Read(port)) { IsBackground = true };
-                readers.Add(reader);
-                reader.Start();
-            }
             return true;
         }
 
         public void StopMonitor()
         {
-            monitoring = false;
-            readers.ForEach(reader => reader.Join());
-            ports.ForEach(port => port.Close());
+            readers.ForEach(reader => reader.Stop());
             readers.Clear();
-            ports.Clear();
         }
 
         private bool Fail(int error)
@@ -94,23 +79,12 @@ namespace AxCommMonitorX11
             return false;
         }
 
-        private void Read(SerialPort port)
+        private void Monitor(string portName, byte[] bytes)
         {
-            byte[] buffer = new byte[4096];
-            while (monitoring)
+            ICommMonitorXEvents_OnMonitorEventHandler handler = OnMonitor;
+            if (handler != null)
             {
-                try
-                {
-                    int count = port.Read(buffer, 0, buffer.Length);
-                    ICommMonitorXEvents_OnMonitorEventHandler handler = OnMonitor;
-                    if (count > 0 && handler != null)
-                    {
-                        handler(this, new ICommMonitorXEvents_OnMonitorEvent { sPortName = port.PortName, dwCtrlCode = 4, dwSize = count, vtData = buffer.Take(count).ToArray() });
-                    }
-                }
-                catch (TimeoutException)
-                {
-                }
+                handler(this, new ICommMonitorXEvents_OnMonitorEvent { sPortName = portName, dwCtrlCode = 4, dwSize = bytes.Length, vtData = bytes });
             }
         }
     }

@@ -4,7 +4,6 @@
 using System;
 using System.IO.Ports;
 using System.Linq;
-using System.Threading;
 
 namespace hhdspmcLib
 {
@@ -49,46 +48,25 @@ namespace hhdspmcLib
 
     public class Monitoring
     {
-        private SerialPort port;
-        private Thread reader;
-        private volatile bool connected;
+        private Stubs.PortReader reader;
 
         public event MonitoringWriteHandler OnWrite;
 
         public void Connect(string portName)
         {
-            port = new SerialPort(portName) { ReadTimeout = 100 };
-            port.Open();
-            connected = true;
-            reader = new Thread(Read) { IsBackground = true };
-            reader.Start();
+            reader = new Stubs.PortReader(new SerialPort(portName), bytes =>
+            {
+                MonitoringWriteHandler handler = OnWrite;
+                if (handler != null)
+                {
+                    handler(DateTime.Now, bytes);
+                }
+            });
         }
 
         public void Disconnect()
         {
-            connected = false;
-            reader.Join();
-            port.Close();
-        }
-
-        private void Read()
-        {
-            byte[] buffer = new byte[4096];
-            while (connected)
-            {
-                try
-                {
-                    int count = port.Read(buffer, 0, buffer.Length);
-                    MonitoringWriteHandler handler = OnWrite;
-                    if (count > 0 && handler != null)
-                    {
-                        handler(DateTime.Now, buffer.Take(count).ToArray());
-                    }
-                }
-                catch (TimeoutException)
-                {
-                }
-            }
+            reader.Stop();
         }
     }
 }
