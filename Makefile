@@ -9,12 +9,12 @@ EXAMPLE := example/bin/Debug/net48
 native:
 	mkdir -p $(STUBS)
 	for lib in ptyioctl user32 kernel32; do gcc -shared -fPIC -O2 -o $(STUBS)/lib$$lib.so stubs/$$lib.c -ldl || exit 1; done
-	gcc -shared -fPIC -O2 -o $(STUBS)/OCRAPI_Short_Predict3 stubs/ocrengine.c -ltesseract -lleptonica
+	gcc -shared -fPIC -O2 -o $(STUBS)/OCReg.dll stubs/ocrengine.c -ltesseract -lleptonica
 
 build: native
 	dotnet build tests/Tests.csproj
 	dotnet build example/Example.csproj
-	for dir in $(TESTS) $(EXAMPLE); do mkdir -p $$dir/Lib && cp $(STUBS)/OCRAPI_Short_Predict3 $$dir/Lib/ && cp stubs/RecognizeMoney.dll.config $$dir/ || exit 1; done
+	for dir in $(TESTS) $(EXAMPLE); do mkdir -p $$dir/Lib && cp $(STUBS)/OCReg.dll $$dir/Lib/ && cp stubs/RecognizeMoney.dll.config $$dir/ || exit 1; done
 
 test: build
 	$(MONO) $(NUGET)/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe $(TESTS)/Tests.dll

@@ -1,4 +1,4 @@
-/* Stand-in for the native OCR engine that RecognizeMoney.OCRAPIThree loads from Lib/OCRAPI_Short_Predict3.
+/* Stand-in for the native OCR engine that RecognizeMoney.OCRAPIThree loads from Lib/OCReg.dll.
    OCRAPI_Short_Init always refuses: its two strings are a licence key, and no key is accepted here.
    OCRAPI_Short_Predict3 reads the text of an image (PNG, BMP, ...) with Tesseract and writes it into rstStr. */
 #include <leptonica/allheaders.h>

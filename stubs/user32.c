@@ -82,7 +82,13 @@ static int copy_field(long handle, int class_name, char *buffer, int max)
     return max > 0 ? (int)strlen(buffer) : 0;
 }
 
-int GetWindowText(long handle, char *buffer, int max) { return copy_field(handle, 0, buffer, max); }
+enum { WM_GETTEXT = 0x000D };
+
+/* Answers WM_GETTEXT alone: the window's text into buffer (at most max bytes), returning its length; 0 otherwise. */
+long SendMessage(long handle, int message, long max, char *buffer)
+{
+    return message == WM_GETTEXT ? copy_field(handle, 0, buffer, (int)max) : 0;
+}
 
 int GetClassName(long handle, char *buffer, int max) { return copy_field(handle, 1, buffer, max); }
 

@@ -39,10 +39,10 @@ namespace RecognizeMoney.Tests
         }
 
         [Fact]
-        public void SerialMonitorRaisesTheMstAmountOfAMessageWrittenInParts()
+        public void SerialMonitorRaisesTheMstAmountOfAMessageWrittenInPartsOnce()
         {
-            GlobalStatic.Ins.SerailMoitorSRegex = @"Total:(?<MST>\d+\.\d+)";
-            GlobalStatic.Ins.LedSerialPortTimeOut = 100;
+            GlobalStatic.Ins.SerailMoitorSRegex = @"(?<MST>\d+\.\d+)";
+            GlobalStatic.Ins.LedSerialPortTimeOut = 10;
             HelperSerialPortMoitor helper = new HelperSerialPortMoitor();
             Raised<decimal> amounts = Raised<decimal>.Amounts(helper);
             using (PtyPair pair = new PtyPair())
@@ -52,8 +52,10 @@ namespace RecognizeMoney.Tests
                 monitoring.Connect(pair.B);
                 try
                 {
-                    pair.Write("Tot", "al:12.50\r\n");
+                    // "1" settles unmatched before the rest comes, and is kept only as the message's start
+                    pair.Write("1", "2.50\r\n");
                     Assert.Equal(12.50m, amounts.Next());
+                    amounts.AssertNone();
                 }
                 finally
                 {

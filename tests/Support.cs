@@ -103,6 +103,17 @@ namespace RecognizeMoney.Tests
             return item;
         }
 
+        /// <summary>
+        /// Forgets what was raised so far.
+        /// </summary>
+        public void Clear()
+        {
+            T item;
+            while (items.TryTake(out item))
+            {
+            }
+        }
+
         public void AssertNone(int milliseconds = 1000)
         {
             T item;

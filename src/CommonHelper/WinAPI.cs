@@ -27,6 +27,8 @@ namespace CommonHelper
             public int Bottom;
         }
 
+        private const int WM_GETTEXT = 0x000D;
+
         private delegate bool EnumWindowsProc(IntPtr hWnd, IntPtr lParam);
 
         [DllImport("user32.dll")]
@@ -36,7 +38,7 @@ namespace CommonHelper
         private static extern bool EnumChildWindows(IntPtr hWndParent, EnumWindowsProc lpEnumFunc, IntPtr lParam);
 
         [DllImport("user32.dll")]
-        private static extern int GetWindowText(IntPtr hWnd, StringBuilder lpString, int nMaxCount);
+        private static extern IntPtr SendMessage(IntPtr hWnd, int Msg, int wParam, StringBuilder lParam);
 
         [DllImport("user32.dll")]
         private static extern int GetClassName(IntPtr hWnd, StringBuilder lpClassName, int nMaxCount);
@@ -54,10 +56,13 @@ namespace CommonHelper
             return list;
         }
 
+        /// <summary>
+        /// 窗口或控件的文字(WM_GETTEXT，其他程序的编辑框也能读到当前内容)
+        /// </summary>
         public static string GetWindowText(IntPtr hWnd)
         {
             StringBuilder text = new StringBuilder(512);
-            GetWindowText(hWnd, text, text.Capacity);
+            SendMessage(hWnd, WM_GETTEXT, text.Capacity, text);
             return text.ToString();
         }
 

@@ -93,6 +93,7 @@ namespace RecognizeMoney
                         {
                             break;
                         }
+                        finfo.Refresh();
                         if (finfo.Exists)
                         {
                             if (CommonHelper.ProcessHelper.ProcessIsExist(Path.GetFileNameWithoutExtension(finfo.FullName)))

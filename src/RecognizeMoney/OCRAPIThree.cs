@@ -58,7 +58,7 @@ namespace RecognizeMoney
             for (ii = 0; ii < funcName.Length; ii++)
             {
                 asd = funcName[ii];
-                funPthandle = CommonHelper.NativeMethodAssembly.LoadLibrary(Path.Combine(Path.Combine(rootpt, "Lib/"), asd));
+                funPthandle = CommonHelper.NativeMethodAssembly.LoadLibrary(dllpath);
                 if (asd == "OCRAPI_Short_Predict3")
                 {
                     dllHanlder = funPthandle;

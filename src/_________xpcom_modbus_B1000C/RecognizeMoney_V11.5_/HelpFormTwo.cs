@@ -53,6 +53,7 @@ namespace RecognizeMoney
         {
             int lastTime = Environment.TickCount;
             IsStart = true;
+            IsStop = false;
             if (threadRead != null)
             {
                 return;

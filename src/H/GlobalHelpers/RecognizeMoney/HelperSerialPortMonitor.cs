@@ -126,6 +126,7 @@ namespace RecognizeMoney
 
         void mmanament_OnWrite(DateTime time, System.Array Buffer)
         {
+            lock (received)
             try
             {
                 SH = Environment.TickCount;
@@ -146,6 +147,7 @@ namespace RecognizeMoney
         }
         void portTimer_Callback(object state)
         {
+            lock (received)
             try
             {
                 if (Environment.TickCount - SH < 1000)
@@ -186,6 +188,7 @@ namespace RecognizeMoney
                                     {
                                         timecount = 0;
                                         THStr = moneyPort;
+                                        received.Clear();
                                     }
                                 }
                             }
@@ -212,7 +215,8 @@ namespace RecognizeMoney
 
         private void TimerDispose()
         {
-            portTimer.Dispose();
+            if (portTimer != null)
+                portTimer.Dispose();
             portTimer = null;
             received.Clear();
         }

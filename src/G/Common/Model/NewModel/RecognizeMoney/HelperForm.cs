@@ -22,6 +22,7 @@ namespace RecognizeMoney
 			TimeRead = GlobalStatic.Ins.FormTimeRead;
 			lastTime = Environment.TickCount;
 			this.started = true;
+			this.stopRequested = false;
 			if (this.readThread == null)
 			{
 				this.readThread = new Thread(delegate()
