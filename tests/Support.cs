@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
@@ -100,6 +101,18 @@ namespace RecognizeMoney.Tests
         {
             T item;
             Assert.True(items.TryTake(out item, 5000), "nothing raised");
+            return item;
+        }
+
+        /// <summary>
+        /// The next item other than old, skipping the repeats of old.
+        /// </summary>
+        public T NextOtherThan(T old)
+        {
+            T item;
+            while (EqualityComparer<T>.Default.Equals(item = Next(), old))
+            {
+            }
             return item;
         }
 
