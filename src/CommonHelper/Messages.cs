@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 
-namespace Formatting
+namespace CommonHelper
 {
     /// <summary>
-    /// 按编号取日志信息
+    /// 按编号取界面语言文字
     /// </summary>
-    public static class IntFormatter
+    public static class MultiLanguage
     {
         private static readonly Dictionary<int, string> texts = new Dictionary<int, string>
         {
@@ -14,24 +14,10 @@ namespace Formatting
             { 9006, "读取窗口金额异常" }
         };
 
-        public static string KPQ5fSwpuO(int id)
+        public static string GetValue(int id)
         {
             string text;
             return texts.TryGetValue(id, out text) ? text : id.ToString();
-        }
-    }
-}
-
-namespace CommonHelper
-{
-    /// <summary>
-    /// 按编号取界面语言文字
-    /// </summary>
-    public static class MultiLanguage
-    {
-        public static string GetValue(int id)
-        {
-            return Formatting.IntFormatter.KPQ5fSwpuO(id);
         }
     }
 }

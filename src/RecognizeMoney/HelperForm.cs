@@ -7,7 +7,6 @@ using GlobalParams;
 using M_Model;
 using CommonHelper.UsedByReadMoney;
 using LogFileHelper;
-using Formatting;
 
 namespace RecognizeMoney
 {
@@ -82,7 +81,7 @@ namespace RecognizeMoney
 						}
 						catch (Exception x)
 						{
-							LogHelper.Log.Error(IntFormatter.KPQ5fSwpuO(3570), x);
+							LogHelper.Log.Error(CommonHelper.MultiLanguage.GetValue(3570), x);
 						}
 					}
 				});
@@ -118,7 +117,7 @@ namespace RecognizeMoney
 			}
 			catch (Exception x)
 			{
-				LogHelper.Log.Error(IntFormatter.KPQ5fSwpuO(94), x);
+				LogHelper.Log.Error(CommonHelper.MultiLanguage.GetValue(94), x);
 			}
 			if (this.started)
 			{
