@@ -48,7 +48,7 @@ namespace RecognizeMoney.Tests
             using (PtyPair pair = new PtyPair())
             {
                 Monitoring monitoring = new SerialMonitorClass().CreateMonitor();
-                monitoring.OnWrite += (MonitoringWriteHandler)Delegate.CreateDelegate(typeof(MonitoringWriteHandler), helper, "mmanament_OnWrite");
+                monitoring.OnWrite += (MonitoringWriteHandler)Delegate.CreateDelegate(typeof(MonitoringWriteHandler), helper, "monitoring_OnWrite");
                 monitoring.Connect(pair.B);
                 try
                 {

@@ -27,13 +27,13 @@ namespace RecognizeMoney
         List<byte> received = new List<byte>();
         System.Threading.Timer portTimer;
         int timecount = 20;
-        int SH;
-        string THStr = "";
+        int lastWriteTime;
+        string unmatchedText = "";
         #region 自动调用引导
         public HelperSerialPortMoitor()
         {
             recognizers = new List<MoneyRecognizer>();
-            SH = Environment.TickCount;
+            lastWriteTime = Environment.TickCount;
             oneTimeRegEx = GlobalStatic.Ins.SerailMoitorSRegex;
             prevSerailMonitorIsNUll = true;
         }
@@ -71,12 +71,12 @@ namespace RecognizeMoney
             {
                 monitor = new SerialMonitor();
                 monitor.InstallLicense(hhdcssLic);
-                var managament = monitor.CreateMonitor();
-                sMonitoring = managament;
+                var monitoring = monitor.CreateMonitor();
+                sMonitoring = monitoring;
 
                 this.OnWriteSerialPortEvent += OneWriteAction;
-                managament.OnWrite += mmanament_OnWrite;
-                managament.Connect(portName);
+                monitoring.OnWrite += monitoring_OnWrite;
+                monitoring.Connect(portName);
                 if (!string.IsNullOrWhiteSpace(GlobalStatic.Ins.LedSerialPortMoney) && GlobalStatic.Ins.LedSerialPortTimeOut > 60)
                 {
                     this.FindAutoLedCom();
@@ -124,16 +124,16 @@ namespace RecognizeMoney
         }
         private List<MoneyRecognizer> recognizers;
 
-        void mmanament_OnWrite(DateTime time, System.Array Buffer)
+        void monitoring_OnWrite(DateTime time, System.Array Buffer)
         {
             lock (received)
             try
             {
-                SH = Environment.TickCount;
-                int collegeStudent;
-                for (collegeStudent = 0; collegeStudent < Buffer.Length; ++collegeStudent)
+                lastWriteTime = Environment.TickCount;
+                int i;
+                for (i = 0; i < Buffer.Length; ++i)
                 {
-                    received.Add((byte)Buffer.GetValue(collegeStudent));
+                    received.Add((byte)Buffer.GetValue(i));
                 }
                 if (portTimer == null)
                 {
@@ -150,10 +150,10 @@ namespace RecognizeMoney
             lock (received)
             try
             {
-                if (Environment.TickCount - SH < 1000)
+                if (Environment.TickCount - lastWriteTime < 1000)
                 {
-                    int dataLenght = received.Count;
-                    if (dataLenght > 0)
+                    int dataLength = received.Count;
+                    if (dataLength > 0)
                     {
                         if (lastSerialPortReceiveDatalength == received.Count)
                         {
@@ -163,9 +163,9 @@ namespace RecognizeMoney
                             }
                             else
                             {
-                                byte[] One = received.ToArray();
-                                string moneyPort = One.ByteToString();
-                                string money = THStr + moneyPort;
+                                byte[] bytes = received.ToArray();
+                                string moneyPort = bytes.ByteToString();
+                                string money = unmatchedText + moneyPort;
                                 LogHelper.Log.Info(string.Format("Recognize Serial Data: {0}", money));
                                 if (!string.IsNullOrEmpty(oneTimeRegEx))
                                 {
@@ -181,13 +181,13 @@ namespace RecognizeMoney
                                                 RecognizeEvent(monstr.ToDecimal(), "A");
                                         }
                                         received.Clear();
-                                        THStr = "";
+                                        unmatchedText = "";
 
                                     }
                                     else
                                     {
                                         timecount = 0;
-                                        THStr = moneyPort;
+                                        unmatchedText = moneyPort;
                                         received.Clear();
                                     }
                                 }
