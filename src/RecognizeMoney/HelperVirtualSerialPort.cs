@@ -20,9 +20,9 @@ namespace RecognizeMoney
 
         private string _regexM;
 
-        private SerialPort _virtualCoinSerialPortOut = null;
-        private SerialPort _virtualCoinSerialPortIn = null;
-        private int loop = 0;
+        private SerialPort _posSerialPort = null;
+        private SerialPort _displaySerialPort = null;
+        private int scanning = 0;
 
 
         public void StartService()
@@ -40,20 +40,20 @@ namespace RecognizeMoney
                 {
                     return;
                 }
-                if (_virtualCoinSerialPortOut == null)
+                if (_posSerialPort == null)
                 {
-                    _virtualCoinSerialPortOut = new SerialPort();
+                    _posSerialPort = new SerialPort();
                 }
                 else
                 {
-                    _virtualCoinSerialPortOut.Close();
-                    _virtualCoinSerialPortOut.Dispose();
-                    _virtualCoinSerialPortOut = null;
-                    _virtualCoinSerialPortOut = new SerialPort();
+                    _posSerialPort.Close();
+                    _posSerialPort.Dispose();
+                    _posSerialPort = null;
+                    _posSerialPort = new SerialPort();
                 }
-                _virtualCoinSerialPortOut.PortName = _serailPortName;
-                _virtualCoinSerialPortOut.BaudRate = _serailPortBaud;
-                _virtualCoinSerialPortOut.Open();
+                _posSerialPort.PortName = _serailPortName;
+                _posSerialPort.BaudRate = _serailPortBaud;
+                _posSerialPort.Open();
 
                 _timerScanner = new System.Timers.Timer(100);
                 _timerScanner.Elapsed += _timerScanner_Elapsed;
@@ -73,20 +73,20 @@ namespace RecognizeMoney
                 {
                     return;
                 }
-                if (_virtualCoinSerialPortIn == null)
+                if (_displaySerialPort == null)
                 {
-                    _virtualCoinSerialPortIn = new SerialPort();
+                    _displaySerialPort = new SerialPort();
                 }
                 else
                 {
-                    _virtualCoinSerialPortIn.Close();
-                    _virtualCoinSerialPortIn.Dispose();
-                    _virtualCoinSerialPortIn = null;
-                    _virtualCoinSerialPortIn = new SerialPort();
+                    _displaySerialPort.Close();
+                    _displaySerialPort.Dispose();
+                    _displaySerialPort = null;
+                    _displaySerialPort = new SerialPort();
                 }
-                _virtualCoinSerialPortIn.PortName = _serailPortName_VirtualOut;
-                _virtualCoinSerialPortIn.BaudRate = _serailPortBaud_VirtualOut;
-                _virtualCoinSerialPortIn.Open();
+                _displaySerialPort.PortName = _serailPortName_VirtualOut;
+                _displaySerialPort.BaudRate = _serailPortBaud_VirtualOut;
+                _displaySerialPort.Open();
             }
             catch (Exception ex)
             {
@@ -94,7 +94,7 @@ namespace RecognizeMoney
             }
         }
 
-        private void _virtualCoinSerialPortIn_DataReceived(object sender, SerialDataReceivedEventArgs e)
+        private void _displaySerialPort_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
             try
             {
@@ -105,13 +105,13 @@ namespace RecognizeMoney
                 {
                     try
                     {
-                        _virtualCoinSerialPortOut.ReadTimeout = 100;
-                        int _reviceresult = _virtualCoinSerialPortOut.Read(_readResult, 0, _readResult.Length);
+                        _posSerialPort.ReadTimeout = 100;
+                        int _readCount = _posSerialPort.Read(_readResult, 0, _readResult.Length);
                         int size = 0;
-                        if (_reviceresult > 0)
+                        if (_readCount > 0)
                         {
                             size = 0;
-                            while (size < _reviceresult)
+                            while (size < _readCount)
                             {
                                 buffer.Add(_readResult[size]);
                                 size++;
@@ -132,14 +132,14 @@ namespace RecognizeMoney
                 LogHelper.Log.Info("revceveStr:" + _buffer);
                 try
                 {
-                    if (_virtualCoinSerialPortIn != null && _virtualCoinSerialPortIn.IsOpen == false)
+                    if (_displaySerialPort != null && _displaySerialPort.IsOpen == false)
                     {
-                        _virtualCoinSerialPortIn.Open();
+                        _displaySerialPort.Open();
                     }
-                    if (_virtualCoinSerialPortIn != null && _virtualCoinSerialPortIn.IsOpen == true)
+                    if (_displaySerialPort != null && _displaySerialPort.IsOpen == true)
                     {
-                        LogHelper.Log.Info(_virtualCoinSerialPortIn.PortName + "-buffer:" + BitConverter.ToString(buffer.ToArray()));
-                        _virtualCoinSerialPortIn.Write(buffer.ToArray(), 0, buffer.Count);
+                        LogHelper.Log.Info(_displaySerialPort.PortName + "-buffer:" + BitConverter.ToString(buffer.ToArray()));
+                        _displaySerialPort.Write(buffer.ToArray(), 0, buffer.Count);
                     }
                 }
                 catch
@@ -149,7 +149,6 @@ namespace RecognizeMoney
                 MatchCollection mc = Regex.Matches(_buffer, _regexM);
                 if (mc.Count > 0 && decimal.TryParse(mc[mc.Count - 1].Groups["money"].Value, out _money))
                 {
-                    _money.ToString("0.0");
                     if (RecognizeEvent != null)
                     {
                         RecognizeEvent(_money, this);
@@ -164,16 +163,16 @@ namespace RecognizeMoney
 
         public void StopService()
         {
-            if (_virtualCoinSerialPortOut != null)
+            if (_posSerialPort != null)
             {
-                _virtualCoinSerialPortOut.Close();
+                _posSerialPort.Close();
             }
-            _virtualCoinSerialPortOut = null;
-            if (_virtualCoinSerialPortIn != null)
+            _posSerialPort = null;
+            if (_displaySerialPort != null)
             {
-                _virtualCoinSerialPortIn.Close();
+                _displaySerialPort.Close();
             }
-            _virtualCoinSerialPortIn = null;
+            _displaySerialPort = null;
             if (_timerScanner != null)
             {
                 _timerScanner.Elapsed -= _timerScanner_Elapsed;
@@ -184,7 +183,7 @@ namespace RecognizeMoney
 
         private void _timerScanner_Elapsed(object sender, ElapsedEventArgs e)
         {
-            if (Interlocked.Exchange(ref loop, 1) == 1)
+            if (Interlocked.Exchange(ref scanning, 1) == 1)
             {
                 return;
             }
@@ -197,13 +196,13 @@ namespace RecognizeMoney
                 {
                     try
                     {
-                        _virtualCoinSerialPortOut.ReadTimeout = 100;
-                        int _reviceresult = _virtualCoinSerialPortOut.Read(_readResult, 0, _readResult.Length);
+                        _posSerialPort.ReadTimeout = 100;
+                        int _readCount = _posSerialPort.Read(_readResult, 0, _readResult.Length);
                         int size = 0;
-                        if (_reviceresult > 0)
+                        if (_readCount > 0)
                         {
                             size = 0;
-                            while (size < _reviceresult)
+                            while (size < _readCount)
                             {
                                 buffer.Add(_readResult[size]);
                                 size++;
@@ -230,19 +229,19 @@ namespace RecognizeMoney
                 {
                     if (GlobalStatic.Ins.VirtualPortNameOut != "com2")
                     {
-                        if (_virtualCoinSerialPortIn != null)
+                        if (_displaySerialPort != null)
                         {
-                            if (_virtualCoinSerialPortIn.IsOpen == false)
+                            if (_displaySerialPort.IsOpen == false)
                             {
-                                _virtualCoinSerialPortIn.Open();
+                                _displaySerialPort.Open();
                             }
                         }
-                        if (_virtualCoinSerialPortIn != null)
+                        if (_displaySerialPort != null)
                         {
-                            if (_virtualCoinSerialPortIn.IsOpen == true)
+                            if (_displaySerialPort.IsOpen == true)
                             {
-                                LogHelper.Log.Info(_virtualCoinSerialPortIn.PortName + "-buffer:" + BitConverter.ToString(buffer.ToArray()));
-                                _virtualCoinSerialPortIn.Write(buffer.ToArray(), 0, buffer.Count);
+                                LogHelper.Log.Info(_displaySerialPort.PortName + "-buffer:" + BitConverter.ToString(buffer.ToArray()));
+                                _displaySerialPort.Write(buffer.ToArray(), 0, buffer.Count);
                             }
                         }
                     }
@@ -255,7 +254,6 @@ namespace RecognizeMoney
                 MatchCollection mc = Regex.Matches(_buffer, _regexM);
                 if (mc.Count > 0 && decimal.TryParse(mc[mc.Count - 1].Groups["money"].Value, out _money))
                 {
-                    _money.ToString("0.0");
                     if (RecognizeEvent != null)
                     {
                         RecognizeEvent(_money, this);
@@ -268,7 +266,7 @@ namespace RecognizeMoney
             }
             finally
             {
-                Interlocked.Exchange(ref loop, 0);
+                Interlocked.Exchange(ref scanning, 0);
             }
         }
         public HelperVirtualSerialPort()
