@@ -16,7 +16,7 @@ namespace RecognizeMoney
         /// <summary>
         /// 啟動監視器時傳入的第一個參數
         /// </summary>
-        private string _passragewaySerialPort;
+        private string _passagewaySerialPort;
 
         /// <summary>
         /// 串口辨钞機控件
@@ -26,7 +26,7 @@ namespace RecognizeMoney
         /// <summary>
         /// 從接收數據中取出紙幣面值的正則表達式
         /// </summary>
-        private string _exeCmdStr = @"(?:35(.+?)36){1}";
+        private string _moneyRegex = @"(?:35(.+?)36){1}";
 
         /// <summary>
         /// 需要顯示控件的容器
@@ -55,7 +55,7 @@ namespace RecognizeMoney
 
         public HelperSerialPortAxCommMonitorX11()
         {
-            this._passragewaySerialPort = "";
+            this._passagewaySerialPort = "";
             this._axCCommMonitorX = new AxCCommMonitorX();
             this._ctrContainer = new Form();
             Init();
@@ -117,13 +117,13 @@ namespace RecognizeMoney
         /// <summary>
         /// 启动服务事件
         /// </summary>
-        /// <param name="_exeCmdStr"></param>
-        private void InitSvc(string _exeCmdStr)
+        /// <param name="_portSettings"></param>
+        private void InitSvc(string _portSettings)
         {
             try
             {
                 /// ZX5驗鈔採用串口形式 串口通道號 波特率 數據位 校驗位 停止位
-                this._blOpen = this._axCCommMonitorX.StartMonitor(this._passragewaySerialPort, _exeCmdStr, false);
+                this._blOpen = this._axCCommMonitorX.StartMonitor(this._passagewaySerialPort, _portSettings, false);
 
                 string _show = "";
                 if (!this._blOpen)
@@ -201,12 +201,12 @@ namespace RecognizeMoney
                         else
                         {
                             //35 跟 36 字符起始 第4個+3 一組
-                            MatchCollection matchCollection = Regex.Matches(_receiveDataString, _exeCmdStr);
+                            MatchCollection matchCollection = Regex.Matches(_receiveDataString, _moneyRegex);
                             if (matchCollection.Count > 0)
                             {
-                                var _string123 = (matchCollection[matchCollection.Count - 1].Groups)["1"].Value;
+                                var _moneyText = (matchCollection[matchCollection.Count - 1].Groups)["1"].Value;
                                 decimal _money;
-                                if (!decimal.TryParse(_string123, out _money))
+                                if (!decimal.TryParse(_moneyText, out _money))
                                     _money = decimal.MinValue;
                                 if (_recognizeHandle != null)
                                     _recognizeHandle(_money, null);
