@@ -14,19 +14,19 @@ namespace RecognizeMoney
         private Thread threadRead = null;
         private bool IsStop = false;
         private bool IsStart = false;
-        private WindowText IcrMng = null;
-        private RecognizeHandle hmo;
+        private WindowText windowText = null;
+        private RecognizeHandle recognizeHandle;
         public event RecognizeHandle RecognizeEvent
         {
             add
             {
-                RecognizeHandle event1 = this.hmo;
+                RecognizeHandle event1 = this.recognizeHandle;
                 while (true)
                 {
-                    RecognizeHandle hmo = event1;
-                    RecognizeHandle combined = (RecognizeHandle)Delegate.Combine(hmo, value);
-                    RecognizeHandle event2 = System.Threading.Interlocked.CompareExchange<RecognizeHandle>(ref this.hmo, combined, hmo);
-                    if (object.ReferenceEquals(event2, hmo))
+                    RecognizeHandle current = event1;
+                    RecognizeHandle combined = (RecognizeHandle)Delegate.Combine(current, value);
+                    RecognizeHandle event2 = System.Threading.Interlocked.CompareExchange<RecognizeHandle>(ref this.recognizeHandle, combined, current);
+                    if (object.ReferenceEquals(event2, current))
                     {
                         break;
                     }
@@ -35,13 +35,13 @@ namespace RecognizeMoney
             }
             remove
             {
-                RecognizeHandle event1 = this.hmo;
+                RecognizeHandle event1 = this.recognizeHandle;
                 while (true)
                 {
-                    RecognizeHandle hmo = event1;
-                    RecognizeHandle remaining = (RecognizeHandle)Delegate.Remove(hmo, value);
-                    RecognizeHandle event2 = System.Threading.Interlocked.CompareExchange<RecognizeHandle>(ref this.hmo, remaining, hmo);
-                    if (object.ReferenceEquals(event2, hmo))
+                    RecognizeHandle current = event1;
+                    RecognizeHandle remaining = (RecognizeHandle)Delegate.Remove(current, value);
+                    RecognizeHandle event2 = System.Threading.Interlocked.CompareExchange<RecognizeHandle>(ref this.recognizeHandle, remaining, current);
+                    if (object.ReferenceEquals(event2, current))
                     {
                         break;
                     }
@@ -71,7 +71,7 @@ namespace RecognizeMoney
                         {
                             nCount++;
                             decimal result = decimal.MinValue;
-                            bool b = IcrMng.read(out result);
+                            bool b = windowText.read(out result);
                             if (result == decimal.MinValue)
                             {
                                 b = false;
@@ -79,17 +79,17 @@ namespace RecognizeMoney
                             if (b == true)
                             {
                                 nCount = 0;
-                                if (null != hmo)
+                                if (null != recognizeHandle)
                                 {
-                                    hmo(result, this);
+                                    recognizeHandle(result, this);
                                 }
                             }
                             else if (nCount > 5)//防止摄像头没插入直接返回200的100
                             {
                                 nCount = 0;
-                                if (null != hmo)
+                                if (null != recognizeHandle)
                                 {
-                                    hmo(0, this);
+                                    recognizeHandle(0, this);
                                 }
                             }
                         }
@@ -126,7 +126,7 @@ namespace RecognizeMoney
 
         public HelpFormTwo()
         {
-            IcrMng = new WindowText();
+            windowText = new WindowText();
         }
     }
 }
