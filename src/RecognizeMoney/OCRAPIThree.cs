@@ -47,8 +47,8 @@ namespace RecognizeMoney
         {
             string[] funcName = null;
             int ii;
-            string asd;
-            IntPtr funPthandle;
+            string name;
+            IntPtr libraryHandle;
 
             if (dllHanlder != IntPtr.Zero)
             {
@@ -57,11 +57,11 @@ namespace RecognizeMoney
             funcName = new string[] { "OCRAPI_Short_Init", "OCRAPI_Short_Test", "OCRAPI_GetSn", "OCRAPI_Short_Predict2", "OCRAPI_Short_Predict3", "OCRAPI_Short_Train", "OCRAPI_Short_Train2" };
             for (ii = 0; ii < funcName.Length; ii++)
             {
-                asd = funcName[ii];
-                funPthandle = CommonHelper.NativeMethodAssembly.LoadLibrary(dllpath);
-                if (asd == "OCRAPI_Short_Predict3")
+                name = funcName[ii];
+                libraryHandle = CommonHelper.NativeMethodAssembly.LoadLibrary(dllpath);
+                if (name == "OCRAPI_Short_Predict3")
                 {
-                    dllHanlder = funPthandle;
+                    dllHanlder = libraryHandle;
                 }
             }
             return dllHanlder;
